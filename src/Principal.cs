@@ -164,23 +164,22 @@ namespace Supervisor
         //======= Flash =========
         private void botonInstalarFirmware_Click(object sender, EventArgs e)
         {
-            using (OpenFileDialog dialogo = new OpenFileDialog())
-            {
-                dialogo.Filter = "Intel HEX (*.hex)|*.hex";
-                if (dialogo.ShowDialog() == DialogResult.OK)
-                    InstalarFirmware(dialogo.FileName, false);
-            }
+            InstalarFirmwareDeFichero(false);
         }
 
         private void botonInstalacionCompleta_Click(object sender, EventArgs e)
         {
-            if (!PedirContrasena())
-                return;
+            if (PedirContrasena())
+                InstalarFirmwareDeFichero(true);
+        }
+
+        private void InstalarFirmwareDeFichero(bool completa)
+        {
             using (OpenFileDialog dialogo = new OpenFileDialog())
             {
                 dialogo.Filter = "Intel HEX (*.hex)|*.hex";
                 if (dialogo.ShowDialog() == DialogResult.OK)
-                    InstalarFirmware(dialogo.FileName, true);
+                    InstalarFirmware(dialogo.FileName, completa);
             }
         }
 
