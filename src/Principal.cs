@@ -80,11 +80,9 @@ namespace Supervisor
 
         private void botonGuardarSemantica_Click(object sender, EventArgs e)
         {
-            using (SaveFileDialog dialogo = new SaveFileDialog())
-            {
-                if (dialogo.ShowDialog() == DialogResult.OK)
-                    GuardarSemantica(dialogo.FileName);
-            }
+            string fichero = ElegirFichero(new SaveFileDialog(), "");
+            if (fichero != null)
+                GuardarSemantica(fichero);
         }
 
         internal bool GuardarSemantica(string fichero)
@@ -96,11 +94,9 @@ namespace Supervisor
 
         private void botonAbrirSemantica_Click(object sender, EventArgs e)
         {
-            using (OpenFileDialog dialogo = new OpenFileDialog())
-            {
-                if (dialogo.ShowDialog() == DialogResult.OK)
-                    AbrirSemantica(dialogo.FileName);
-            }
+            string fichero = ElegirFichero(new OpenFileDialog(), "");
+            if (fichero != null)
+                AbrirSemantica(fichero);
         }
 
         internal bool AbrirSemantica(string fichero)
@@ -145,7 +141,7 @@ namespace Supervisor
             fila.Cells[1].Value = EscribirValor((string)fila.Cells[0].Value, Convert.ToString(fila.Cells[1].Value));
         }
 
-        // Devuelve el valor que queda en el equipo
+        // Devuelve el texto que EsclavoObsadex.EscribirValor da tras escribir, o el leido del equipo si no se escribe
         internal string EscribirValor(string nombre, string texto)
         {
             try
@@ -175,12 +171,9 @@ namespace Supervisor
 
         private void InstalarFirmwareDeFichero(bool completa)
         {
-            using (OpenFileDialog dialogo = new OpenFileDialog())
-            {
-                dialogo.Filter = "Intel HEX (*.hex)|*.hex";
-                if (dialogo.ShowDialog() == DialogResult.OK)
-                    InstalarFirmware(dialogo.FileName, completa);
-            }
+            string fichero = ElegirFichero(new OpenFileDialog(), FILTRO_HEX);
+            if (fichero != null)
+                InstalarFirmware(fichero, completa);
         }
 
         internal bool InstalarFirmware(string fichero, bool completa)
@@ -217,12 +210,9 @@ namespace Supervisor
 
         private void botonLeerFlash_Click(object sender, EventArgs e)
         {
-            using (SaveFileDialog dialogo = new SaveFileDialog())
-            {
-                dialogo.Filter = "Intel HEX (*.hex)|*.hex";
-                if (dialogo.ShowDialog() == DialogResult.OK)
-                    LeerFlash(dialogo.FileName);
-            }
+            string fichero = ElegirFichero(new SaveFileDialog(), FILTRO_HEX);
+            if (fichero != null)
+                LeerFlash(fichero);
         }
 
         internal bool LeerFlash(string fichero)
@@ -289,6 +279,17 @@ namespace Supervisor
         //======= Auxiliares =========
         // Palabras de las dos memorias flash
         private const int TAMANO_FLASH = 0x20000;
+        private const string FILTRO_HEX = "Intel HEX (*.hex)|*.hex";
+
+        // El fichero elegido, o null si se cancela
+        private static string ElegirFichero(FileDialog dialogo, string filtro)
+        {
+            using (dialogo)
+            {
+                dialogo.Filter = filtro;
+                return dialogo.ShowDialog() == DialogResult.OK ? dialogo.FileName : null;
+            }
+        }
 
         private bool PedirContrasena()
         {
