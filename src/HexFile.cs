@@ -103,7 +103,11 @@ internal class HexFile
                 // The segment base is multiplied by 16, so the 1000 written by Save gives 65536.
                 datoOffset = HexRegister(lhex, 9) * 16;
             }
-            else
+            else if (tipo == 4)  // Cambio de dirección lineal
+            {
+                datoOffset = HexRegister(lhex, 9) * 65536;
+            }
+            else if (tipo == 0)  // Datos. Las direcciones de inicio (3 y 5) no afectan a la imagen.
             {
                 // The checksum covers the count, both address bytes, the type and the data. The
                 // check byte is the two's complement of the low byte: for ":00000001FF" the sum is
@@ -125,9 +129,8 @@ internal class HexFile
                 {
                     throw new Exception("Linea " + nlinea.ToString() + ". CRC incorrecto.");
                 }
-
-                nlinea++;
             }
+            nlinea++;
         }
         // Pads the rest of the image so Save always has the full 256 KiB to write.
         FillTo(256*1024);

@@ -28,6 +28,16 @@ namespace Supervisor.Tests
         }
 
         [Fact]
+        public void DireccionLinealLlevaALaTerceraRegion()
+        {
+            HexFile hex = new HexFile();
+            hex.Load(string.Join("\n", PrincipalTests.Linea(0, 4, 0x00, 0x02), PrincipalTests.Linea(4, 0, 0x33, 0x44), ":00000001FF"));
+
+            Assert.Equal(0xFFFF, hex.Paquete(0)[0]);
+            Assert.Equal(0x4433, hex.Paquete(0x10000)[2]);
+        }
+
+        [Fact]
         public void GuardarYCargarDaLaMismaImagen()
         {
             HexFile hex = ConSegmento();
