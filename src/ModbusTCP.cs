@@ -49,6 +49,7 @@ public class ModbusTCP
                 // replaces it with a fresh one.
                 if (!success)
                 {
+                    conexion.Close();
                     conexion = new TcpClient();
                     return false;
                 }
@@ -56,6 +57,7 @@ public class ModbusTCP
             }
             catch
             {
+                conexion.Close();
                 conexion = new TcpClient();
                 return false;
             }
@@ -65,7 +67,7 @@ public class ModbusTCP
 
         public bool Desconectar()
         {
-            if (Conectado)
+            if (conexion.Client != null)
             {
                 conexion.Close();
             }
@@ -271,10 +273,12 @@ public class ModbusTCP
                 return datos;
 
             byte[] buffer = new byte[6];
-            int n;
+            int n, leidos;
 
-            // The header is 6 bytes. Any other count is treated as no reply.
-            n = stream.Read(buffer, 0, 6);
+            // The header is 6 bytes, which may come in several reads. A stream that ends before
+            // them is treated as no reply.
+            for (n = 0; n < 6; n += leidos)
+                if ((leidos = stream.Read(buffer, n, 6 - n)) == 0) break;
 
             if (n != 6)
                 return datos;
@@ -290,7 +294,8 @@ public class ModbusTCP
 
             byte[] inbuffer = new byte[length];
 
-            n = stream.Read(inbuffer, 0, length);
+            for (n = 0; n < length; n += leidos)
+                if ((leidos = stream.Read(inbuffer, n, length - n)) == 0) break;
 
             if (n != length)
                 return datos;

@@ -64,6 +64,7 @@ namespace Supervisor.Tests
         public void ConectarMuestraFirmaYSerie()
         {
             BitConverter.GetBytes(12345678u).CopyTo(dispositivo.flash[0], EsclavoObsadex.FlashData * 2);
+            dispositivo.trocear = true;
 
             Assert.True(principal.Conectar("127.0.0.1"));
 

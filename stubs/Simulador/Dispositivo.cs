@@ -22,6 +22,9 @@ namespace Simulador
         // tipo, tamano, escritura, nombre de cada valor
         public readonly List<string[]> mapa = new List<string[]>();
 
+        // Si se pone, cada respuesta sale en dos trozos, como la de un equipo que no la envia de una vez
+        public bool trocear;
+
         // CRC-16/MODBUS de lo escrito en las memorias desde la ultima confirmacion
         private ushort crc = 0xFFFF;
         private readonly TcpListener escucha;
@@ -96,7 +99,10 @@ namespace Simulador
                         trama[4] = (byte)(respuesta.Length / 256);
                         trama[5] = (byte)(respuesta.Length % 256);
                         respuesta.CopyTo(trama, 6);
-                        stream.Write(trama, 0, trama.Length);
+                        int trozo = trocear ? trama.Length / 2 : trama.Length;
+                        stream.Write(trama, 0, trozo);
+                        Thread.Sleep(trocear ? 50 : 0);
+                        stream.Write(trama, trozo, trama.Length - trozo);
                     }
                 }
             }
