@@ -149,8 +149,8 @@ namespace Supervisor
             byte slaveGuardado = canal.Esclavo;
             canal.Esclavo = Flash0;
             List<ushort> registros = canal.Read(3, FlashData, FlashPage);
-            ObtenerProtegidos(registros);
             canal.Esclavo = slaveGuardado;
+            ObtenerProtegidos(registros);
             return protegido.serial;
         }
 
@@ -327,10 +327,11 @@ namespace Supervisor
             string linea;
 
             semantica = new Dictionary<string, Valor>();
+            StreamReader leer = null;
 
             try
             {
-                StreamReader leer = new StreamReader(fichero);
+                leer = new StreamReader(fichero);
                 if (leer == null)
                     return false;
 
@@ -344,6 +345,8 @@ namespace Supervisor
             }
             catch
             {
+                if (leer != null)
+                    leer.Close();
                 return false;
             }
 
@@ -396,6 +399,8 @@ namespace Supervisor
 
             v.Set(valor);
             bool ok = canal.Write(16, v.posicion, v.Registros);
+            if (!ok)
+                throw new Exception("el equipo no confirma la escritura");
             return LeerValor(nombreValor, false);
 
         }

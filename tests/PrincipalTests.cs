@@ -154,6 +154,12 @@ namespace Supervisor.Tests
             Assert.Equal("1/2/2027 10:11:12", principal.EscribirValor("Reloj.FechaHora", "3/4/2028"));
             Assert.Equal(750, dispositivo.registros[24]);
             Assert.Equal(new ushort[] { 2027, 2, 1, 10, 11, 12 }, dispositivo.registros.Skip(16).Take(6));
+
+            // Sin enlace con el equipo la escritura no se da por hecha
+            dispositivo.Detener();
+            principal.esclavo.Desconectar();
+            principal.EscribirValor("Consigna.Potencia", "800");
+            Assert.StartsWith("No se puede escribir '800' en Consigna.Potencia", principal.estado.Text);
         }
 
         [Fact]
