@@ -101,8 +101,11 @@ namespace Simulador
                         respuesta.CopyTo(trama, 6);
                         int trozo = trocear ? trama.Length / 2 : trama.Length;
                         stream.Write(trama, 0, trozo);
-                        Thread.Sleep(trocear ? 50 : 0);
-                        stream.Write(trama, trozo, trama.Length - trozo);
+                        if (trocear)
+                        {
+                            Thread.Sleep(50);
+                            stream.Write(trama, trozo, trama.Length - trozo);
+                        }
                     }
                 }
             }
