@@ -80,7 +80,6 @@ namespace Supervisor
         public static float Float(List<ushort> registros, int offset, bool invertir = true, bool invertirRegistros = false)
         {
 
-            float f;
             byte[] high, low;
 
             if (!invertirRegistros)
@@ -112,9 +111,7 @@ namespace Supervisor
             List<byte> buffer = low.ToList();
             buffer.AddRange(high.ToList());
 
-            f = BitConverter.ToSingle(buffer.ToArray(), 0);
-
-            return f;
+            return BitConverter.ToSingle(buffer.ToArray(), 0);
         }
 
 

@@ -43,7 +43,7 @@ public class ModbusTCP
             try
             {
                 IAsyncResult ar = conexion.BeginConnect(destino, puerto, null, null);
-                bool success = ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5)); ; // establecemos time out de 5 segundos en el intento de conexion
+                bool success = ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5)); // establecemos time out de 5 segundos en el intento de conexion
 
                 // A TcpClient that failed to connect cannot be reused, so every failure path
                 // replaces it with a fresh one.
@@ -144,8 +144,6 @@ public class ModbusTCP
         /// </summary>
         public bool Write(byte funcion, UInt16 inicio, List<UInt16> datos)
         {
-            List<UInt16> datosLeidos = new List<ushort>();
-
             List<byte> mensaje = new List<byte>();
             mensaje.Add(esclavo);
             mensaje.Add(funcion);
