@@ -58,9 +58,7 @@ namespace Supervisor
         //======= Metodos publicos para Flash ============
         public List<ushort> DatosEstructura(SDatosProtegidosPrisma configuracion)
         {
-            List<ushort> paquete = new List<ushort>();
-
-            paquete = Endians.U32_ToReg(configuracion.serial, false);
+            List<ushort> paquete = Endians.U32_ToReg(configuracion.serial, false);
             paquete.Add(configuracion.firmware);
             paquete.Add(Endians.I16_ToReg(configuracion.pin0, false));                      
             paquete.Add(Endians.I16_ToReg(configuracion.pin1, false));                      
@@ -163,7 +161,7 @@ namespace Supervisor
             }else{
                 canal.Esclavo = Flash0;
             }
-            List<ushort> paquete = canal.Read(3, (ushort) (direccion & 0xFFFF), 64);
+            List<ushort> paquete = canal.Read(3, (ushort) (direccion & 0xFFFF), FlashPage);
             canal.Esclavo = slaveGuardado;
             return paquete;
         }
@@ -251,31 +249,31 @@ namespace Supervisor
 
             posicionLeida += flags[1];
 
-            return new Valor((ushort)(posicionLeida - flags[1]), flags[2] > 0, (ushort)(flags[1]), (Valor.TTipo)(flags[0]));
+            return new Valor((ushort)(posicionLeida - flags[1]), flags[2] > 0, flags[1], (Valor.TTipo)(flags[0]));
 
 
         }
 
         private string LeerNombreValor(ushort indice)
         {
-            string valor = "";
-            List<byte> flags = canal.ReadFileRec(1, indice, 245);
+            string nombre = "";
+            List<byte> letras = canal.ReadFileRec(1, indice, 245);
 
-            if (flags.Count() == 0)
-                return valor;
+            if (letras.Count() == 0)
+                return nombre;
 
-            foreach (byte b in flags)
+            foreach (byte b in letras)
             {
                 // si la letra es º no puedo ponerla en una cadena
                 // la aceptan Label.Text y textBox.Text
                 if (b == 0xBA) {
-                    valor += "º";
+                    nombre += "º";
                 } else {
-                    valor += ((Char)b).ToString();
+                    nombre += ((Char)b).ToString();
                 }
             }
 
-            return valor;
+            return nombre;
         }
 
 
