@@ -46,19 +46,17 @@ public class ModbusTCP
                 bool success = ar.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5)); // establecemos time out de 5 segundos en el intento de conexion
 
                 // A TcpClient that failed to connect cannot be reused, so every failure path
-                // replaces it with a fresh one.
+                // closes it and replaces it with a fresh one through Desconectar.
                 if (!success)
                 {
-                    conexion.Close();
-                    conexion = new TcpClient();
+                    Desconectar();
                     return false;
                 }
                 conexion.EndConnect(ar);
             }
             catch
             {
-                conexion.Close();
-                conexion = new TcpClient();
+                Desconectar();
                 return false;
             }
 
@@ -271,14 +269,9 @@ public class ModbusTCP
                 return datos;
 
             byte[] buffer = new byte[6];
-            int n, leidos;
 
-            // The header is 6 bytes, which may come in several reads. A stream that ends before
-            // them is treated as no reply.
-            for (n = 0; n < 6; n += leidos)
-                if ((leidos = stream.Read(buffer, n, 6 - n)) == 0) break;
-
-            if (n != 6)
+            // The header is 6 bytes. A stream that ends before them is treated as no reply.
+            if (LeerCompleto(stream, buffer) != 6)
                 return datos;
 
             if (Endians.ArrayRegistro(buffer, 0, true) != identificador)
@@ -292,13 +285,22 @@ public class ModbusTCP
 
             byte[] inbuffer = new byte[length];
 
-            for (n = 0; n < length; n += leidos)
-                if ((leidos = stream.Read(inbuffer, n, length - n)) == 0) break;
-
-            if (n != length)
+            if (LeerCompleto(stream, inbuffer) != length)
                 return datos;
 
             return inbuffer.ToList<byte>(); 
+        }
+
+        /// <summary>
+        /// Reads until buffer is full, since a reply may come in several pieces. Returns fewer bytes
+        /// only if the stream ends first.
+        /// </summary>
+        private static int LeerCompleto(NetworkStream stream, byte[] buffer)
+        {
+            int n, leidos;
+            for (n = 0; n < buffer.Length; n += leidos)
+                if ((leidos = stream.Read(buffer, n, buffer.Length - n)) == 0) break;
+            return n;
         }
     }
 
