@@ -338,14 +338,16 @@ namespace Supervisor
                     string[] porciones = linea.Split(',');
                     semantica[porciones[4]] = new Valor(porciones[1], porciones[3], porciones[2], porciones[0]);
                 }
-                leer.Close();
                 return true;
             }
             catch
             {
+                return false;
+            }
+            finally
+            {
                 if (leer != null)
                     leer.Close();
-                return false;
             }
 
         }
